@@ -548,7 +548,8 @@ namespace Ixlelin.UserPanel {
             oXForm.AddObject(dbo04);
           }
           else {
-            WebTextBox dbo05                                    = new WebTextBox();
+            WebTextBox dbo05                                    = TableColumn == "STKRTBM_ITEM_NO" ? objSTKRTBM_ITEM_NO
+                                                                : TableColumn == "STKRTBM_WH_CODE" ? objSTKRTBM_WH_CODE : new WebTextBox();
             dbo05.Name                                          = "Txt_" + TableColumn;
             dbo05.Length                                        = 40;
             dbo05.Height                                        = COLUMN_HEIGHT;
@@ -608,6 +609,7 @@ namespace Ixlelin.UserPanel {
 
         oWindow.AddWebForm(oXForm);
       } else {
+        cAUTH_CODE                                      = 1;
         oWindow.MessageBox(oZZCaptions.Caption(UID_CODE, "lbl_AccessRight"));
       }
       // The window is initialised on every path, including the session, login and access failures,
