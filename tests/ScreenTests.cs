@@ -108,6 +108,19 @@ public class ScreenTests {
   }
 
   [Fact]
+  public void SearchShowsPageSizeRowsAPage() {
+    QueryRows insert = new QueryRows(new StreamContext("NIX"));
+    insert.CommandText = "WITH RECURSIVE N(I) AS (SELECT 1 UNION ALL SELECT I + 1 FROM N WHERE I < 25)"
+                       + " INSERT INTO STKRTBM SELECT 'A100', 'Steel bolt M8', 'WH09', 'Far warehouse', '2026-07-01', I, 'PCS', 0 FROM N";
+    insert.Open();
+    string page = Screen("ZZLiveBlock=DEMO&ZZEventStatus=SEARCH&Txt_STKRTBM_WH_CODE=WH09");
+    Assert.Equal(20, Regex.Matches(page.Substring(0, page.IndexOf("QID03101A_2")), "<tr><td>A100</td>").Count);
+    Assert.Contains("<tbody id=QID03101A_2 style=display:none>", page);
+    Assert.DoesNotContain("QID03101A_3", page);
+    Assert.Contains("[25]", page);
+  }
+
+  [Fact]
   public void SearchWithoutTheCompulsoryWarehouseShowsTheMessageAndNoRows() {
     string page = Screen("ZZLiveBlock=DEMO&ZZEventStatus=SEARCH&Txt_STKRTBM_ITEM_NO=A100");
     Assert.Contains("<div class=ZZMessage>Warehouse must be filled in.</div>", page);
