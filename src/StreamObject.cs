@@ -7,12 +7,12 @@ using Mono.Data.Sqlite;
 
 namespace Dot.StreamObject {
 
-  // The connection to one database: the SQLite file <DbName>.db in the data directory.
+  // The connection to one database: the SQLite file <DbName>.db in the data directory, which must exist.
   public class StreamContext {
     public string ConnectionString;
     // --------------------------------------------------------
     public StreamContext(string DbName) {
-      ConnectionString = "Data Source=|DataDirectory|" + DbName + ".db";
+      ConnectionString = "Data Source=|DataDirectory|" + DbName + ".db;FailIfMissing=True";
     }
   }
 
