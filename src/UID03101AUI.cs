@@ -5,6 +5,7 @@ using System.Text;
 using System.Web;
 using System.Web.UI;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 using Ixlelin.Framework;
 using Ixlelin.Framework.Business;
@@ -35,7 +36,7 @@ namespace Ixlelin.UserPanel {
 
     private int cAUTH_CODE  = 0;
 
-    private static Dictionary<string, VContexts> oData = new Dictionary<string, VContexts>();
+    private static ConcurrentDictionary<string, VContexts> oData = new ConcurrentDictionary<string, VContexts>();
     
     private WebHideBox objWebHideBox = new WebHideBox();
     protected WebCaption objSTKRTBM_XUID_CODE         = new WebCaption();
@@ -191,7 +192,7 @@ namespace Ixlelin.UserPanel {
           ctxs["STATUS_CODE"]     = "";
           ctxs["XEVENT_CODE"]                   =  "window.open('../UPl/PrintableDocument.ashx?Txt_LOGON_CACHE=" + objDataCache.LOGON_CACHE +
                                                    "&Txt_UID_CODE=" + UID_CODE + "&l=" + LOGON_LANG +
-                                                   "&d=NIX" + "&lnk_DefaultPrintableDocument=xls');";
+                                                   "&d=" + DbName + "&lnk_DefaultPrintableDocument=xls');";
           ctxs["MESSAGE_ID"]      = "";
           ctxs["STAGE_CODE"]      = "";
           ctxs["BTN_HK_CODE"]     = "";
@@ -411,8 +412,8 @@ namespace Ixlelin.UserPanel {
           // "DB1_COLUMN_STKRTBM_ITEM_NO".
           string DataColumnKey                          = string.Format("{0}_COLUMN_{1}", DbName, TableColumn);
           // oData is static, so it is shared by every request and user for the life of the
-          // application domain. It is a plain Dictionary with no locking, so concurrent first
-          // loads may race on the same key.
+          // application domain. It is a ConcurrentDictionary, so concurrent first loads of the
+          // same key may both read ZUCOLUTM, and the last write wins.
           if (oData.ContainsKey(DataColumnKey)) {
             VContexts OBCT                              = oData[DataColumnKey];
             COLUMN_TP_CODE                              = OBCT.getValue("COLUMN_TP_CODE");
@@ -587,6 +588,7 @@ namespace Ixlelin.UserPanel {
 
           aRow.MoveNext();
         }
+        aRow.Close();
 
         objSTKRTBM_XUID_CODE.Name                           = "Txt_STKRTBM_XUID_CODE";
         objSTKRTBM_XUID_CODE.Caption                        = oZZCaptions.Caption (UID_CODE, "lbl_XUID_CODE");

@@ -156,9 +156,11 @@ public class ScreenTests {
 
   [Fact]
   public void ExportSendsTheCachedRowsAsXls() {
-    string page = Screen("ZZLiveBlock=DEMO&ZZEventStatus=SEARCH&Txt_STKRTBM_WH_CODE=WH01&Txt_STKRTBM_UNIT_CODE=KG");
-    byte[] xls = Call(new PrintableDocumentHandler(), "UPl/PrintableDocument.ashx",
-                      "Txt_LOGON_CACHE=" + Cache(page) + "&Txt_UID_CODE=UID03101A&l=EN&d=NIX&lnk_DefaultPrintableDocument=xls");
+    File.Copy(Path.Combine((string)Site, "NIX.db"), Path.Combine((string)Site, "STOCK.db"), true);
+    string page = Encoding.UTF8.GetString(Call(new UID03101AUI(), "UPl/UID03101A.aspx",
+                                               "d=STOCK&ZZLiveBlock=DEMO&ZZEventStatus=SEARCH&Txt_STKRTBM_WH_CODE=WH01&Txt_STKRTBM_UNIT_CODE=KG"));
+    string url = HttpUtility.HtmlDecode(Regex.Match(page, "PrintableDocument.ashx\\?(.+?)&#39;").Groups[1].Value);
+    byte[] xls = Call(new PrintableDocumentHandler(), "UPl/PrintableDocument.ashx", url);
     Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, new[] { xls[0], xls[1], xls[2], xls[3] });
     string text = Encoding.GetEncoding("ISO-8859-1").GetString(xls);
     Assert.Contains("Copper wire", text);
