@@ -96,23 +96,23 @@ namespace Ixlelin.UserPanel {
             Assembly  a            = Util.ReadAssembly(cUID_CODE);
             // The plug-in DLL is loaded and the class is created by name from the settings. The
             // result must derive from PrintableDocument, or the cast throws.
-            PrintableDocument pellalor  = (PrintableDocument)a.CreateInstance(DefaultPrintableDocumentClass);
+            PrintableDocument objPrintableDocument = (PrintableDocument)a.CreateInstance(DefaultPrintableDocumentClass);
             // Preview always uses the default layout path, unlike OnSearch and OnInit, which
             // prefer a language-specific layout.
             string Template        = APP_PATH + "Layouts\\Default\\UID03101A.lst";
             if (File.Exists(Template)) {
               objWebCells.Wxf_LLViewer   = true;
             }
-            pellalor.LOGON_LANG              = LOGON_LANG;
-            pellalor.UID_CODE                = "UID03101A";
-            pellalor.APP_PATH                = APP_PATH;
-            pellalor.Trans                   = Trans;
-            pellalor.Template                = Template;
+            objPrintableDocument.LOGON_LANG  = LOGON_LANG;
+            objPrintableDocument.UID_CODE    = "UID03101A";
+            objPrintableDocument.APP_PATH    = APP_PATH;
+            objPrintableDocument.Trans       = Trans;
+            objPrintableDocument.Template    = Template;
 
-            pellalor.WXFLite                 = objUID03101ABB.WXFLite;
+            objPrintableDocument.WXFLite     = objUID03101ABB.WXFLite;
 
-            pellalor.Execute();
-            ZZFILE_Url                  = pellalor.FileUrl;
+            objPrintableDocument.Execute();
+            ZZFILE_Url                  = objPrintableDocument.FileUrl;
             // The generated file URL is written through the error trace, so it shows up in
             // error-level logs.
             ZZTrace.Error(ZFILE_NAME, ZZFILE_Url);
