@@ -287,13 +287,13 @@ namespace Ixlelin.UserPanel {
 
       oWindow.ZZLiveBlock                               = ZZLiveBlock;
 
-      dbTab ToolcToolc                                  = new dbTab();
-      ToolcToolc.ZZLiveBlock                            = ZZLiveBlock;
-      ToolcToolc.Trans                                  = Trans;
-      ToolcToolc.LOGON_LANG                             = LOGON_LANG;
-      ToolcToolc.UID_CODE                               = UID_CODE;
-      ToolcToolc.Create();
-      objWebPanels                                      = ToolcToolc.Panels;
+      dbTab objDbTab                                    = new dbTab();
+      objDbTab.ZZLiveBlock                              = ZZLiveBlock;
+      objDbTab.Trans                                    = Trans;
+      objDbTab.LOGON_LANG                               = LOGON_LANG;
+      objDbTab.UID_CODE                                 = UID_CODE;
+      objDbTab.Create();
+      objWebPanels                                      = objDbTab.Panels;
 
       oWindow.DbName                                    = DbName;
       oWindow.AddPanels(objWebPanels);
