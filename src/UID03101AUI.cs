@@ -355,11 +355,11 @@ namespace Ixlelin.UserPanel {
         oPT.Trans                                       = Trans;
         oPT.LOGON_LANG                                  = LOGON_LANG;
         oPT.All_Opt                                     = true;
-        XOption  oPTxxx                                 = new XOption();
-        oPTxxx.ZZLiveBlock                              = ZZLiveBlock;
-        oPTxxx.UID_CODE                                 = UID_CODE;
-        oPTxxx.Trans                                    = Trans;
-        oPTxxx.LOGON_LANG                               = LOGON_LANG;
+        XOption  oFieldOption                           = new XOption();
+        oFieldOption.ZZLiveBlock                        = ZZLiveBlock;
+        oFieldOption.UID_CODE                           = UID_CODE;
+        oFieldOption.Trans                              = Trans;
+        oFieldOption.LOGON_LANG                         = LOGON_LANG;
 
 
         // lnk_FILE_Viewer=Y asks Render to output only the document viewer page instead of the
@@ -541,11 +541,11 @@ namespace Ixlelin.UserPanel {
             dbo04.NEW_CELL                                      = true;
             dbo04.LINE_REVEAL                                   = LINE_REVEAL;
             dbo04.Index                                         = Index++;
-            // The one oPTxxx instance is reused for every option field. Its Option is read right
+            // The one oFieldOption instance is reused for every option field. Its Option is read right
             // after Process, before the next row sets a new OPT_CODE.
-            oPTxxx.OPT_CODE                                     = OPT_CODE;
-            oPTxxx.Process();
-            dbo04.Option                                        = oPTxxx.Option;
+            oFieldOption.OPT_CODE                               = OPT_CODE;
+            oFieldOption.Process();
+            dbo04.Option                                        = oFieldOption.Option;
             oXForm.AddObject(dbo04);
           }
           else {
