@@ -419,21 +419,21 @@ namespace Ixlelin.UserPanel {
             COLUMN_TP_CODE                              = OBCT.getValue("COLUMN_TP_CODE");
             DECIMAL_POINT                               = OBCT.getInteger("DECIMAL_POINT");
           } else {
-            QueryRows aaa                               = new QueryRows(Trans);
+            QueryRows aColumn                           = new QueryRows(Trans);
             VContexts OBCT                              = new VContexts();
-            aaa.CommandText                             = "SELECT COLUMN_TP_CODE,DECIMAL_POINT "
+            aColumn.CommandText                         = "SELECT COLUMN_TP_CODE,DECIMAL_POINT "
                                                         + "FROM ZUCOLUTM "
                                                         + "WHERE TABLE_NAME = '" + SqlQuote(TABLE_NAME) + "'"
                                                         + " AND COLUMN_NAME='" + SqlQuote(COLUMN_NAME) + "'";
-            aaa.Open();
-            if (!aaa.EOF) {
-              OBCT["COLUMN_TP_CODE"]                    = aaa.getValue("COLUMN_TP_CODE");
-              OBCT["DECIMAL_POINT"]                     = aaa.getInteger("DECIMAL_POINT");
+            aColumn.Open();
+            if (!aColumn.EOF) {
+              OBCT["COLUMN_TP_CODE"]                    = aColumn.getValue("COLUMN_TP_CODE");
+              OBCT["DECIMAL_POINT"]                     = aColumn.getInteger("DECIMAL_POINT");
             } else {
               OBCT["COLUMN_TP_CODE"]                    = COLUMN_TP_CODE;
               OBCT["DECIMAL_POINT"]                     = 0;
             }
-            aaa.Close();
+            aColumn.Close();
             oData[DataColumnKey]                        = OBCT;
 
             COLUMN_TP_CODE                              = OBCT.getValue("COLUMN_TP_CODE");
@@ -443,15 +443,15 @@ namespace Ixlelin.UserPanel {
           // per-column value. This lookup is not cached, so it runs once per such field on every
           // init.
           if (COLUMN_TP_CODE == "decimal" && COLUMN_CLASS_CODE != "") {
-            QueryRows aaa                               = new QueryRows(Trans);
-            aaa.CommandText                             = "SELECT DECIMAL_POINT "
+            QueryRows aClass                            = new QueryRows(Trans);
+            aClass.CommandText                          = "SELECT DECIMAL_POINT "
                                                         + "FROM ZTCLASSM "
                                                         + "WHERE COLUMN_CLASS_CODE = '" + SqlQuote(COLUMN_CLASS_CODE) + "'";
-            aaa.Open();
-            if (!aaa.EOF) {
-              DECIMAL_POINT                             = aaa.getInteger("DECIMAL_POINT");
+            aClass.Open();
+            if (!aClass.EOF) {
+              DECIMAL_POINT                             = aClass.getInteger("DECIMAL_POINT");
             }
-            aaa.Close();
+            aClass.Close();
         }
 
           // Datetime fields get a from/to pair named "_FM" and "_TO" so a range can be searched.
