@@ -415,29 +415,29 @@ namespace Ixlelin.UserPanel {
           // application domain. It is a ConcurrentDictionary, so concurrent first loads of the
           // same key may both read ZUCOLUTM, and the last write wins.
           if (oData.ContainsKey(DataColumnKey)) {
-            VContexts OBCT                              = oData[DataColumnKey];
-            COLUMN_TP_CODE                              = OBCT.getValue("COLUMN_TP_CODE");
-            DECIMAL_POINT                               = OBCT.getInteger("DECIMAL_POINT");
+            VContexts oColumnType                       = oData[DataColumnKey];
+            COLUMN_TP_CODE                              = oColumnType.getValue("COLUMN_TP_CODE");
+            DECIMAL_POINT                               = oColumnType.getInteger("DECIMAL_POINT");
           } else {
             QueryRows aColumn                           = new QueryRows(Trans);
-            VContexts OBCT                              = new VContexts();
+            VContexts oColumnType                       = new VContexts();
             aColumn.CommandText                         = "SELECT COLUMN_TP_CODE,DECIMAL_POINT "
                                                         + "FROM ZUCOLUTM "
                                                         + "WHERE TABLE_NAME = '" + SqlQuote(TABLE_NAME) + "'"
                                                         + " AND COLUMN_NAME='" + SqlQuote(COLUMN_NAME) + "'";
             aColumn.Open();
             if (!aColumn.EOF) {
-              OBCT["COLUMN_TP_CODE"]                    = aColumn.getValue("COLUMN_TP_CODE");
-              OBCT["DECIMAL_POINT"]                     = aColumn.getInteger("DECIMAL_POINT");
+              oColumnType["COLUMN_TP_CODE"]             = aColumn.getValue("COLUMN_TP_CODE");
+              oColumnType["DECIMAL_POINT"]              = aColumn.getInteger("DECIMAL_POINT");
             } else {
-              OBCT["COLUMN_TP_CODE"]                    = COLUMN_TP_CODE;
-              OBCT["DECIMAL_POINT"]                     = 0;
+              oColumnType["COLUMN_TP_CODE"]             = COLUMN_TP_CODE;
+              oColumnType["DECIMAL_POINT"]              = 0;
             }
             aColumn.Close();
-            oData[DataColumnKey]                        = OBCT;
+            oData[DataColumnKey]                        = oColumnType;
 
-            COLUMN_TP_CODE                              = OBCT.getValue("COLUMN_TP_CODE");
-            DECIMAL_POINT                               = OBCT.getInteger("DECIMAL_POINT");
+            COLUMN_TP_CODE                              = oColumnType.getValue("COLUMN_TP_CODE");
+            DECIMAL_POINT                               = oColumnType.getInteger("DECIMAL_POINT");
           }
           // For a decimal column with a class code, the class's decimal places override the
           // per-column value. This lookup is not cached, so it runs once per such field on every
