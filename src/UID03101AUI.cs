@@ -86,14 +86,13 @@ namespace Ixlelin.UserPanel {
         }
         VContexts ctxs = new VContexts(sb.ToString());
         string DefaultPrintableDocument       = ctxs.getValue ("DefaultPrintableDocument");
-        string cUID_CODE = "";
         // With no configured default, the key "ll" is used to find the plug-in class name. That
         // class name is also the DLL file name under System\Extensions.
         if (string.IsNullOrEmpty(DefaultPrintableDocument))  { DefaultPrintableDocument = "ll"; }
         string DefaultPrintableDocumentClass  = ctxs.getValue(DefaultPrintableDocument);
-        cUID_CODE = APP_PATH + @"System\Extensions\"+ DefaultPrintableDocumentClass +".dll";
-        if (File.Exists(cUID_CODE)) {
-            Assembly  a            = Util.ReadAssembly(cUID_CODE);
+        string cDllPath = APP_PATH + @"System\Extensions\"+ DefaultPrintableDocumentClass +".dll";
+        if (File.Exists(cDllPath)) {
+            Assembly  a            = Util.ReadAssembly(cDllPath);
             // The plug-in DLL is loaded and the class is created by name from the settings. The
             // result must derive from PrintableDocument, or the cast throws.
             PrintableDocument objPrintableDocument = (PrintableDocument)a.CreateInstance(DefaultPrintableDocumentClass);
