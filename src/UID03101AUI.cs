@@ -80,10 +80,7 @@ namespace Ixlelin.UserPanel {
       // present, no printable document is produced and ZZFILE_Url stays empty.
       if (File.Exists(can_setting) == false) can_setting = APP_PATH + "cfg\\PrintableDocument.config";
       if (File.Exists(can_setting)) {
-        StringBuilder sb = new StringBuilder();
-        if (File.Exists(can_setting)) {
-          sb = ZZGeneral.ReadStream(can_setting);
-        }
+        StringBuilder sb = ZZGeneral.ReadStream(can_setting);
         VContexts ctxs = new VContexts(sb.ToString());
         string DefaultPrintableDocument       = ctxs.getValue ("DefaultPrintableDocument");
         // With no configured default, the key "ll" is used to find the plug-in class name. That
