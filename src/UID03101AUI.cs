@@ -213,8 +213,7 @@ namespace Ixlelin.UserPanel {
     public override void Process() {
       // Any failed session, login or access check in OnInit sets this to 1, and then the base
       // processing (search, preview, cancel) is skipped for the whole request.
-      if (cAUTH_CODE == 1) { }
-      else {
+      if (cAUTH_CODE != 1) {
         // Framework errors of type LogisticException are shown to the user as a localized message
         // and logged. Stream and other errors are only logged, so the page still renders.
         try {
