@@ -13,13 +13,13 @@ using Dot.StreamObject;
 using Mono.Data.Sqlite;
 using Xunit;
 
-// Each job through the handler that the site maps, as the host calls it, on a database made from
-// db/NIX.sql, with the site's folder web/ as the application folder.
+// Each action of the screen through the handler that the site maps, as the host calls it, on a
+// database made from db/NIX.sql, with the site's folder web/ as the application folder.
 public class ScreenTests {
   static readonly string WebDir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../web"));
-  static readonly object Site = MakeSite();
+  static readonly string DataDir = MakeSite();
 
-  static object MakeSite() {
+  static string MakeSite() {
     string dataDir = Path.Combine(Path.GetTempPath(), "UID03101A-" + Guid.NewGuid().ToString("N"));
     Directory.CreateDirectory(dataDir);
     using (SqliteConnection con = new SqliteConnection("Data Source=" + Path.Combine(dataDir, "NIX.db"))) {
@@ -41,7 +41,7 @@ public class ScreenTests {
   }
 
   static byte[] Call(IHttpHandler handler, string page, string query) {
-    lock (Site) {
+    lock (DataDir) {
       Request request = new Request(page, query);
       HttpContext.Current = new HttpContext(request);
       handler.ProcessRequest(HttpContext.Current);
@@ -156,7 +156,7 @@ public class ScreenTests {
 
   [Fact]
   public void ExportSendsTheCachedRowsAsXls() {
-    File.Copy(Path.Combine((string)Site, "NIX.db"), Path.Combine((string)Site, "STOCK.db"), true);
+    File.Copy(Path.Combine(DataDir, "NIX.db"), Path.Combine(DataDir, "STOCK.db"), true);
     string page = Encoding.UTF8.GetString(Call(new UID03101AUI(), "UPl/UID03101A.aspx",
                                                "d=STOCK&ZZLiveBlock=DEMO&ZZEventStatus=SEARCH&Txt_STKRTBM_WH_CODE=WH01&Txt_STKRTBM_UNIT_CODE=KG"));
     string url = HttpUtility.HtmlDecode(Regex.Match(page, "PrintableDocument.ashx\\?(.+?)&#39;").Groups[1].Value);
